@@ -87,14 +87,16 @@ namespace ia.interfaces.Tests
         }
 
         [Fact]
-        public void AuthorizedCalls_OtherErrorThrowsWithServerBodyWithoutAskingToken()
+        public void AuthorizedCalls_ErrorsThrowAndRefusedNewTokenFailsAuthorization()
         {
             var tokenInfo = new CountingTokenInfo(() => "never-issued");
 
             var missing = Assert.Throws<Exception>(() => new GetJsonWebService(_address + "missing", tokenInfo).SendRequest<List<Note>>());
+            var refused = Assert.Throws<Exception>(() => new GetJsonWebService(_address + "notes", tokenInfo).SendRequest<List<Note>>());
 
             Assert.Contains("Не найдено: GET /missing", missing.Message);
-            Assert.Equal(0, tokenInfo.Requests);
+            Assert.StartsWith("Авторизация не прошла!", refused.Message);
+            Assert.Equal(1, tokenInfo.Requests);
         }
 
         [Fact]

@@ -21,7 +21,7 @@ namespace ia.interfaces.webservice
         {
             var response = (HttpWebResponse)webException.Response;
 
-            if (response?.StatusCode == HttpStatusCode.Unauthorized && _needToken)
+            if (response?.StatusCode == HttpStatusCode.Unauthorized)
             {
                 if (_needToken)
                 {
