@@ -21,6 +21,7 @@ namespace ia.interfaces.webservice
         public string Accept { get; set; }
         public string Method { get; set; }
         public string DataResponse { get; private set; }
+        protected bool PrivateDataResponse { get; set; }
 
         private readonly Dictionary<string, string> _headerParam = new Dictionary<string, string>();
 
@@ -72,7 +73,7 @@ namespace ia.interfaces.webservice
             try
             {
                 DataResponse = WebServiceResponse.RetrieveResponseBody(response);
-                Logger?.Info($"Ответ: StatusCode={response.StatusCode} [{DataResponse}]");
+                Logger?.Info($"Ответ: StatusCode={response.StatusCode} [{(PrivateDataResponse ? "***** Private data *****" : DataResponse)}]");
             }
             catch (Exception ex)
             {

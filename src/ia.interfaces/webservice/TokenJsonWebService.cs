@@ -9,6 +9,7 @@ namespace ia.interfaces.webservice
         {
             Host = host;
             Method = HttpMethodEnum.Post;
+            PrivateDataResponse = true;
         }
 
         protected override void LogginDataRequest(string data)
