@@ -53,9 +53,9 @@ namespace ia.interfaces.Tests
         public HttpStatusCode Status;
         public string Body;
 
-        public CredentialsRequest(string host) : base(host)
+        public CredentialsRequest(string host, string method) : base(host)
         {
-            Method = HttpMethodEnum.Post;
+            Method = method;
             ContentType = "application/json";
             Accept = "application/json";
         }

@@ -60,15 +60,17 @@ namespace ia.interfaces.Tests
         }
 
         [Fact]
-        public void TokenJsonWebService_WrongCredentialsThrowAndPasswordStaysOutOfLog()
+        public void TokenJsonWebService_WrongCredentialsThrowAndPrivateDataStaysOutOfLog()
         {
             var service = new TokenJsonWebService(_address + "token") { Logger = _logger };
 
+            var token = service.SendRequest<TokenReply>(new { Login = "user", Password = "secret" }).Token;
             var error = Assert.Throws<Exception>(() => service.SendRequest(new { Login = "user", Password = "wrong-password" }));
 
             Assert.StartsWith("Авторизация не прошла!", error.Message);
             Assert.Contains("Входные данные: [***** Private data *****]", _logger.Lines);
             Assert.DoesNotContain(_logger.Lines, line => line.Contains("wrong-password"));
+            Assert.DoesNotContain(_logger.Lines, line => line.Contains(token));
         }
 
         [Fact]
@@ -102,15 +104,18 @@ namespace ia.interfaces.Tests
         [Fact]
         public void WebServiceRequest_SubclassSendsRawDataAndHandlesReply()
         {
-            var accepted = new CredentialsRequest(_address + "token");
-            var refused = new CredentialsRequest(_address + "token");
+            var accepted = new CredentialsRequest(_address + "token", HttpMethodEnum.Post);
+            var refused = new CredentialsRequest(_address + "token", HttpMethodEnum.Post);
+            var listed = new CredentialsRequest(_address + "notes", HttpMethodEnum.Get);
 
             accepted.SendRequest("{\"Login\":\"user\",\"Password\":\"secret\"}");
             refused.SendRequest("{\"Login\":\"user\",\"Password\":\"wrong\"}");
+            listed.SendRequest(string.Empty);
 
             Assert.Equal(HttpStatusCode.OK, accepted.Status);
             Assert.Contains("\"Token\"", accepted.Body);
             Assert.Equal(HttpStatusCode.Unauthorized, refused.Status);
+            Assert.Equal(HttpStatusCode.Unauthorized, listed.Status);
         }
     }
 }

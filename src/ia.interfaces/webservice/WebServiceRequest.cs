@@ -117,6 +117,8 @@ namespace ia.interfaces.webservice
         /// </summary>
         protected void LoadRequestDataToStream(string data)
         {
+            if (string.IsNullOrEmpty(data)) return;
+
             var reqStream = WebRequest.GetRequestStream();
             Encoding encoding = new UTF8Encoding(false);
 
